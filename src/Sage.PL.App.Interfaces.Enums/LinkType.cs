@@ -1,0 +1,7 @@
+namespace Sage.PL.App.Interfaces.Enums
+{
+    public enum LinkType
+    {
+        Browser
+    }
+}

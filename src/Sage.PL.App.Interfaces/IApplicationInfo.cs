@@ -1,0 +1,11 @@
+namespace Sage.PL.App.Interfaces
+{
+    public interface IApplicationInfo
+    {
+        string ModuleCode { get; }
+    }
+}
+
+namespace Sage.PL.App.Interfaces.DynamicDataAccess
+{
+}

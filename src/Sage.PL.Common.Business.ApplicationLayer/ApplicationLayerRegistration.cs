@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Linq;
+using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.Services;
+using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
+using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.Services;
+using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
+using Sage.PL.Common.Metadata.API.Repositories;
+using Sage.PL.Common.Metadata.API.Services;
+using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
+using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
+using Unity;
+
+namespace Sage.PL.Common.Business.ApplicationLayer
+{
+    /// <summary>
+    /// Registers the application layer's services under their interfaces, the classes they need, and each
+    /// data operations service under each of its DataXPaths. The host registers its own parts (forms engine,
+    /// message boxes, login, permissions, application info) before or after this.
+    /// </summary>
+    public static class ApplicationLayerRegistration
+    {
+        private const string NameSeparator = "|";
+
+        public static void Register(IUnityContainer container)
+        {
+            container.RegisterInstance<IServiceFactory>(new ServiceFactory(container));
+
+            RegisterMetadata(container);
+            RegisterCloud(container);
+            RegisterContactPersons(container);
+            RegisterAttachments(container);
+            RegisterKsef(container);
+            RegisterUserSettings(container);
+            RegisterDictionaries(container);
+        }
+
+        /// <summary>The data operations services registered under a DataXPath.</summary>
+        public static IEnumerable<IDataOperationsService> ResolveDataOperations(IUnityContainer container, string dataXPath)
+        {
+            return container.Registrations
+                .Where(r => r.RegisteredType == typeof(IDataOperationsService) && r.Name != null && r.Name.StartsWith(dataXPath + NameSeparator))
+                .Select(r => container.Resolve<IDataOperationsService>(r.Name))
+                .ToList();
+        }
+
+        private static void RegisterDataOperations<T>(IUnityContainer container, IEnumerable<string> dataXPaths) where T : IDataOperationsService
+        {
+            foreach (var dataXPath in dataXPaths)
+            {
+                container.RegisterType<IDataOperationsService, T>(dataXPath + NameSeparator + typeof(T).Name);
+            }
+        }
+
+        private static void RegisterMetadata(IUnityContainer container)
+        {
+            container.RegisterType<IMetadataDTOFactory, MetadataDTOFactory>();
+            container.RegisterType<IDataMetadataService, DataMetadataService>();
+            container.RegisterType<IUIMetadataRepository, UIMetadataRepository>();
+            container.RegisterType<IMainUIMetadataService, MainUIMetadataService>();
+            container.RegisterType<IDataToValuesService, DataToValuesService>();
+            container.RegisterType<IXmlCreationService, XmlCreationService>();
+            container.RegisterSingleton<IMemoryElementsRepository, MemoryElementsRepository>();
+        }
+
+        private static void RegisterCloud(IUnityContainer container)
+        {
+            container.RegisterType<ICloudToDesktopUsersRepository, CloudToDesktopUsersRepository>();
+            container.RegisterType<ICloudToDesktopUsersService, CloudToDesktopUsersService>();
+            container.RegisterType<ISodCloudDocumentPreviewsRepository, SodCloudDocumentPreviewsRepository>();
+            container.RegisterType<ISodCloudDocumentPreviewsService, SodCloudDocumentPreviewsService>();
+            container.RegisterType<ISodCloudEventRepository, SodCloudEventRepository>();
+            container.RegisterType<ISodCloudEventService, SodCloudEventService>();
+        }
+
+        private static void RegisterContactPersons(IUnityContainer container)
+        {
+        }
+
+        private static void RegisterAttachments(IUnityContainer container)
+        {
+        }
+
+        private static void RegisterKsef(IUnityContainer container)
+        {
+        }
+
+        private static void RegisterUserSettings(IUnityContainer container)
+        {
+        }
+
+        private static void RegisterDictionaries(IUnityContainer container)
+        {
+        }
+    }
+}

@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Data.Common;
+
+namespace Sage.PL.Common.Business.Infrastructure.DAL
+{
+    /// <summary>
+    /// ADO.NET access to the database named by the connection string "Symfonia", through
+    /// DbProviderFactories. Parameters are positional: @p0, @p1, ...
+    /// </summary>
+    public static class DbAccess
+    {
+        public const string ConnectionStringName = "Symfonia";
+
+        public static DbConnection Open()
+        {
+            var settings = ConfigurationManager.ConnectionStrings[ConnectionStringName];
+            var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
+            connection.ConnectionString = settings.ConnectionString;
+            connection.Open();
+            return connection;
+        }
+
+        public static int Execute(string sql, params object[] args)
+        {
+            using (var connection = Open())
+            using (var command = CreateCommand(connection, sql, args))
+            {
+                return command.ExecuteNonQuery();
+            }
+        }
+
+        public static object Scalar(string sql, params object[] args)
+        {
+            using (var connection = Open())
+            using (var command = CreateCommand(connection, sql, args))
+            {
+                var value = command.ExecuteScalar();
+                return value == DBNull.Value ? null : value;
+            }
+        }
+
+        public static List<T> Query<T>(string sql, Func<IDataRecord, T> map, params object[] args)
+        {
+            var result = new List<T>();
+            using (var connection = Open())
+            using (var command = CreateCommand(connection, sql, args))
+            using (var reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    result.Add(map(reader));
+                }
+            }
+            return result;
+        }
+
+        /// <summary>Runs an INSERT and returns the Id it gave the new row.</summary>
+        public static int Insert(string sql, string table, params object[] args)
+        {
+            using (var connection = Open())
+            using (var transaction = connection.BeginTransaction())
+            {
+                using (var command = CreateCommand(connection, sql, args))
+                {
+                    command.Transaction = transaction;
+                    command.ExecuteNonQuery();
+                }
+                using (var command = CreateCommand(connection, $"SELECT MAX(Id) FROM {table}"))
+                {
+                    command.Transaction = transaction;
+                    var id = Convert.ToInt32(command.ExecuteScalar());
+                    transaction.Commit();
+                    return id;
+                }
+            }
+        }
+
+        public static string InList(int count, int first = 0)
+        {
+            var names = new string[count];
+            for (var i = 0; i < count; i++)
+            {
+                names[i] = "@p" + (first + i);
+            }
+            return "(" + string.Join(", ", names) + ")";
+        }
+
+        public static T Get<T>(this IDataRecord record, string column)
+        {
+            var value = record[column];
+            if (value == null || value == DBNull.Value)
+            {
+                return default(T);
+            }
+            var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            if (type == typeof(Guid))
+            {
+                return (T)(object)Guid.Parse(value.ToString());
+            }
+            if (type == typeof(DateTime) && value is string text)
+            {
+                return (T)(object)DateTime.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            return (T)Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private static DbCommand CreateCommand(DbConnection connection, string sql, params object[] args)
+        {
+            var command = connection.CreateCommand();
+            command.CommandText = sql;
+            for (var i = 0; i < args.Length; i++)
+            {
+                var parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                parameter.Value = args[i] is Guid guid ? guid.ToString() : args[i] ?? DBNull.Value;
+                command.Parameters.Add(parameter);
+            }
+            return command;
+        }
+    }
+}

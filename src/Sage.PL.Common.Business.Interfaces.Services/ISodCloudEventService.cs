@@ -1,0 +1,9 @@
+using System;
+
+namespace Sage.PL.Common.Business.Interfaces.Services
+{
+    public interface ISodCloudEventService
+    {
+        void AddSodCloudEvent(Guid documentGuid, string json);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sage.PL.Common.Metadata.API.Enums
+{
+    public enum TaxPayerRegistryStatus
+    {
+        Unknown
+    }
+}

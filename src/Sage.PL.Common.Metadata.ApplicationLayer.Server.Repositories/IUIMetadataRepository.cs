@@ -1,0 +1,7 @@
+namespace Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories
+{
+    public interface IUIMetadataRepository
+    {
+        string GetUIMetadata(string name);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sage.PL.Users.Interfaces.Services
+{
+    public interface IModulePermissionService
+    {
+        bool VerifyAccessSkipLicencing(string moduleCode);
+    }
+}

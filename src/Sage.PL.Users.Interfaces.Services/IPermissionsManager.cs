@@ -1,0 +1,7 @@
+namespace Sage.PL.Users.Interfaces.Services
+{
+    public interface IPermissionsManager
+    {
+        bool VerifyAccess(string permission);
+    }
+}
