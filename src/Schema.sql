@@ -9,6 +9,8 @@ CREATE TABLE SodCloudEvents (Id INTEGER PRIMARY KEY AUTOINCREMENT, DocumentGuid 
 -- Contact persons
 
 -- Attachments and HTML preview
+CREATE TABLE Attachments (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name TEXT, Description TEXT, OwnerType TEXT, OwnerId INTEGER, CreatedByUserId INTEGER, CreatedDateTime DATETIME, ModuleCode TEXT, ShouldSend INTEGER, IsPrivate INTEGER NOT NULL, UrlLink TEXT, Tags TEXT, SentByUserId INTEGER, SentDateTime DATETIME, EmailRecipients TEXT, ContentType TEXT, Content BLOB);
+CREATE TABLE Users (Id INTEGER PRIMARY KEY, Login TEXT);
 
 -- KSeF
 

@@ -1,16 +1,27 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.Attachments.Services;
+using Sage.PL.Common.Business.ApplicationLayer.HtmlPreview.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
+using Sage.PL.Common.Business.Infrastructure.Attachments.Repositories;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.HtmlPreview;
+using Sage.PL.Common.Business.Interfaces.Attachments;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.HtmlPreview.Repositories;
+using Sage.PL.Common.Business.Interfaces.HtmlPreview.Services;
 using Sage.PL.Common.Business.Interfaces.Services;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
+using Sage.PL.Common.Interfaces.StaticDependenciesWrappers.Windows;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
+using Sage.PL.Common.StaticDependenciesWrappers.Windows;
+using Sage.PL.Users.Interfaces.Services;
+using Sage.PL.Users.Services;
 using Unity;
 
 namespace Sage.PL.Common.Business.ApplicationLayer
@@ -81,6 +92,18 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterAttachments(IUnityContainer container)
         {
+            container.RegisterType<IAttachmentsRepository, AttachmentsRepository>();
+            container.RegisterType<IUsersService, UsersService>();
+            container.RegisterType<IFileWrapper, FileWrapper>();
+            container.RegisterType<IPathWrapper, PathWrapper>();
+            container.RegisterType<IProcessWrapper, ProcessWrapper>();
+            container.RegisterType<IAddNewAttachmentLinkUIService, AddNewAttachmentLinkUIService>();
+            container.RegisterType<IHtmlPreviewDefinitionRepository, HtmlPreviewDefinitionRepository>();
+            container.RegisterType<IHtmlPreviewDataRepository, HtmlPreviewDataRepository>();
+            container.RegisterType<IHtmlCreationService, HtmlCreationService>();
+            RegisterDataOperations<AttachmentUIDataOperationsService>(container, AttachmentUIDataOperationsService.DataXPaths("ContactPerson"));
+            RegisterDataOperations<AttachmentUIDataOperationsService>(container, AttachmentUIDataOperationsService.DataXPaths("Contractor"));
+            RegisterDataOperations<AddAttachmentLinkDataOperationsService>(container, AddAttachmentLinkDataOperationsService.DataXPaths);
         }
 
         private static void RegisterKsef(IUnityContainer container)

@@ -518,7 +518,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
             var result = addAttachmentLink.Item1;
             var element = addAttachmentLink.Item2;
 
-            if (result.OperationResult == Common.Interfaces.MessageResult.OK)
+            if (result.OperationResult == Common.Interfaces.MessageResult.Yes)
             {
                 var metadata = new AttachmentMetadata
                 {

@@ -1,0 +1,8 @@
+namespace Sage.PL.Common.Business.Interfaces.HtmlPreview.Enums
+{
+    public enum AttachmentKind
+    {
+        BuildIn,
+        External
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sage.PL.Users.Interfaces.Services
+{
+    public interface IUsersService
+    {
+        string GetUserLogin(int userId);
+    }
+}
