@@ -237,7 +237,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
                         return new OperationResult(operationArgs, "Załącznik nie posiada adresu url.", MessageSeverity.Error);
 
                     string url = attachmentRepositiory.GetAttachmentUrlLink(id);
-                    if (!url.StartsWith(Http) && !url.StartsWith(Https) && !url.StartsWith(@"\\"))
+                    if (!url.StartsWith(Http) && !url.StartsWith(Https) && !url.StartsWith("ftp://") && !url.StartsWith(@"\\"))
                         url = Http + url;
 
                     var resultUrl = url ?? "";
