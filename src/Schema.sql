@@ -11,6 +11,8 @@ CREATE TABLE SodCloudEvents (Id INTEGER PRIMARY KEY AUTOINCREMENT, DocumentGuid 
 -- Attachments and HTML preview
 
 -- KSeF
+CREATE TABLE KsefCertificates (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name TEXT, ValidFrom DATETIME, ValidTo DATETIME, CrtData BLOB, KeyData BLOB);
+CREATE TABLE KsefCertificatesUsers (UserId INTEGER PRIMARY KEY, CertificateId INTEGER NOT NULL);
 
 -- Column layouts, search columns and markers
 

@@ -8,6 +8,7 @@ using Sage.PL.Common;
 using Sage.PL.Common.Business.ApplicationLayer;
 using Sage.PL.Common.Business.Infrastructure.DAL;
 using Sage.PL.Common.Interfaces;
+using Sage.PL.Common.Interfaces.Certificates;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Users.Interfaces.Services;
 using Unity;
@@ -27,6 +28,7 @@ namespace Stubs
             container.RegisterInstance<IPermissionsManager>(permissions);
             container.RegisterInstance<IModulePermissionService>(permissions);
             container.RegisterInstance<IApplicationInfo>(new ApplicationInfoStub { ModuleCode = "HMF" });
+            container.RegisterInstance<ICertificatePasswordUIService>(new CertificatePasswordPromptStub());
             ApplicationLayerRegistration.Register(container);
             return container;
         }

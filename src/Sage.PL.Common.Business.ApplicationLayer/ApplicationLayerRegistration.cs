@@ -1,12 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.Ksef.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
+using Sage.PL.Common.Business.Infrastructure.Certificates;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.KsefCertificates.Repositories;
+using Sage.PL.Common.Business.Interfaces;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.Ksef;
+using Sage.PL.Common.Business.Interfaces.KsefCertificates;
 using Sage.PL.Common.Business.Interfaces.Services;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
+using Sage.PL.Common.Interfaces.Certificates;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
@@ -85,6 +92,10 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterKsef(IUnityContainer container)
         {
+            container.RegisterSingleton<ICertificateService, CertificateService>();
+            container.RegisterType<IKsefCertificatesRepository, KsefCertificatesRepository>();
+            container.RegisterType<IKsefCertificatesService, KsefCertificatesService>();
+            container.RegisterSingleton<IKsefQrCodeUrlGenerator, KsefQrCodeUrlGenerator>();
         }
 
         private static void RegisterUserSettings(IUnityContainer container)
