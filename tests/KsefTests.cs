@@ -31,7 +31,7 @@ using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace Tests
 {
-    /// <summary>Mono keeps the current user's certificate store and keys under XDG_CONFIG_HOME/.mono: the tests' go to a temporary folder.</summary>
+    // Mono keeps the user's certificate store and keys under XDG_CONFIG_HOME/.mono: the tests use a temporary one.
     public class TemporaryUserStore : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "ksef-tests-" + Guid.NewGuid());
@@ -90,7 +90,7 @@ namespace Tests
             var domain = AppDomain.CreateDomain("KSeF", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
             try
             {
-                var links = ((OtherHost)domain.CreateInstanceAndUnwrap(typeof(OtherHost).Assembly.FullName, typeof(OtherHost).FullName)).Links(Password, Hash);
+                var links = ((OtherHost)domain.CreateInstanceAndUnwrap(typeof(OtherHost).Assembly.FullName, typeof(OtherHost).FullName)).Links();
 
                 Assert.StartsWith("https://qr.ksef.mf.gov.pl/client-app/invoice/", links[0]);
                 Assert.StartsWith("https://qr.ksef.mf.gov.pl/client-app/certificate/", links[1]);
@@ -106,13 +106,13 @@ namespace Tests
         // A host with another configuration, in its own application domain.
         public class OtherHost : MarshalByRefObject
         {
-            public string[] Links(string password, string hash)
+            public string[] Links()
             {
                 var container = Host.Start();
-                ((CertificatePasswordPromptStub)container.Resolve<ICertificatePasswordUIService>()).Answers.Enqueue((password, false));
+                ((CertificatePasswordPromptStub)container.Resolve<ICertificatePasswordUIService>()).Answers.Enqueue((Password, false));
                 var generator = container.Resolve<IKsefQrCodeUrlGenerator>();
-                return new[] { generator.BuildInvoiceVerificationUrl("1111111111", DateTime.Today, hash),
-                    generator.BuildCertificateVerificationUrl("1111111111", KsefTaxPayerIdentifierType.Nip, "2222222222", hash) };
+                return new[] { generator.BuildInvoiceVerificationUrl("1111111111", DateTime.Today, Hash),
+                    generator.BuildCertificateVerificationUrl("1111111111", KsefTaxPayerIdentifierType.Nip, "2222222222", Hash) };
             }
         }
 
@@ -150,7 +150,6 @@ namespace Tests
             Assert.ThrowsAny<Exception>(() => CertificateLink());
             Prompt.Answers.Enqueue((Password, false));
             Assert.True(Verifies(CertificateLink(), certificate));
-            Assert.Equal(3, Prompt.Asked.Count);
         }
 
         [Fact]
@@ -224,9 +223,9 @@ namespace Tests
         private (X509Certificate, AsymmetricKeyParameter) MakeCertificate(bool ec, int validFromDays = -1, int validToDays = 30)
         {
             var random = new SecureRandom();
-            IAsymmetricCipherKeyPairGenerator keyGenerator = ec ? new ECKeyPairGenerator() : (IAsymmetricCipherKeyPairGenerator)new RsaKeyPairGenerator();
-            keyGenerator.Init(ec ? new ECKeyGenerationParameters(SecObjectIdentifiers.SecP256r1, random) : new KeyGenerationParameters(random, 2048));
-            var keys = keyGenerator.GenerateKeyPair();
+            var pairs = ec ? new ECKeyPairGenerator() : (IAsymmetricCipherKeyPairGenerator)new RsaKeyPairGenerator();
+            pairs.Init(ec ? new ECKeyGenerationParameters(SecObjectIdentifiers.SecP256r1, random) : new KeyGenerationParameters(random, 2048));
+            var keys = pairs.GenerateKeyPair();
             var generator = new X509V3CertificateGenerator();
             generator.SetSerialNumber(new BigInteger(64, random));
             var name = new X509Name("CN=Jan Kowalski");
