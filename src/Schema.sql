@@ -13,5 +13,7 @@ CREATE TABLE SodCloudEvents (Id INTEGER PRIMARY KEY AUTOINCREMENT, DocumentGuid 
 -- KSeF
 
 -- Column layouts, search columns and markers
+CREATE TABLE LayoutSettings (UserId INTEGER, App TEXT, SettingKey TEXT, SettingName TEXT, LastUsed INTEGER NOT NULL, Irremovable INTEGER NOT NULL, Value TEXT);
+CREATE TABLE CardIndexTags (Entity TEXT, ObjectId INTEGER, Tag TEXT);
 
 -- Dictionaries, bank accounts

@@ -1,12 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.Server.Contractors.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
+using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Services;
+using Sage.PL.Common.Business.Infrastructure.CardIndex.Repositories;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
+using Sage.PL.Common.Business.Infrastructure.UserSettings.Repositories;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.Common;
 using Sage.PL.Common.Business.Interfaces.Services;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
+using Sage.PL.Common.Interfaces;
+using Sage.PL.Common.Interfaces.CardIndex;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
@@ -89,6 +97,14 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterUserSettings(IUnityContainer container)
         {
+            container.RegisterType<ICommonLayoutSettingsRepository, CommonLayoutSettingsRepository>();
+            container.RegisterType<ICommonLayoutSettingsService, CommonLayoutSettingsService>();
+            container.RegisterType<ICardIndexSearchFilterChooserService, CardIndexSearchFilterChooserService>();
+            container.RegisterType<ISearchColumnFilter, SearchColumnFilterService>();
+            container.RegisterType(typeof(ICardIndexTagRepository<>), typeof(CardIndexTagRepository<>));
+            container.RegisterType(typeof(IMarkerSelectionService<>), typeof(MarkerSelectionServiceWithGui<>));
+            RegisterDataOperations<UserSettingsUIDataOperationsService>(container, UserSettingsUIDataOperationsService.DataXPaths);
+            RegisterDataOperations<SearchColumnFilterDataOperationsService>(container, SearchColumnFilterDataOperationsService.DataXPaths);
         }
 
         private static void RegisterDictionaries(IUnityContainer container)

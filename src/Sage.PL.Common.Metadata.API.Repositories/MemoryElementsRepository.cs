@@ -12,5 +12,11 @@ namespace Sage.PL.Common.Metadata.API.Repositories
         {
             dictionaries[name] = elements;
         }
+
+        /// <summary>The elements of a dictionary, as a form's list of values shows them.</summary>
+        public DictionaryElement[] GetDictionary(string name)
+        {
+            return dictionaries.TryGetValue(name, out var elements) ? elements : null;
+        }
     }
 }

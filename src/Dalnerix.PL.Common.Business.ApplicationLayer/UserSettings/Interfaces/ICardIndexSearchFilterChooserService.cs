@@ -6,7 +6,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.UserSettings.Interfaces
 {
     public interface ICardIndexSearchFilterChooserService
     {
-        (IEnumerable<SearchColumnUserSettings> columns, string searchPanelParseMode) LoadSettings(ICardIndexColumnsDefinition columnsDefinition);
+        (IEnumerable<SearchColumnUserSettings> Columns, string SearchPanelParseMode) LoadSettings(ICardIndexColumnsDefinition columnsDefinition);
         void UpdateSettings(ICardIndexColumnsDefinition columnsDefinition, IEnumerable<SearchColumnUserSettings> columns, string searchPanelParseMode);
     }
 }

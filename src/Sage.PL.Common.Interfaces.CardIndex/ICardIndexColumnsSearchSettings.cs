@@ -1,0 +1,8 @@
+namespace Sage.PL.Common.Interfaces.CardIndex
+{
+    public interface ICardIndexColumnsSearchSettings
+    {
+        ICardIndexColumnsDefinition ColumnsDefinition { get; }
+        string SearchPanelParseMode { get; set; }
+    }
+}
