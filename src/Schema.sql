@@ -15,3 +15,7 @@ CREATE TABLE SodCloudEvents (Id INTEGER PRIMARY KEY AUTOINCREMENT, DocumentGuid 
 -- Column layouts, search columns and markers
 
 -- Dictionaries, bank accounts
+CREATE TABLE Dictionaries (Guid TEXT PRIMARY KEY, Name TEXT);
+CREATE TABLE DictionaryElements (Id INTEGER PRIMARY KEY, DictionaryGuid TEXT, Shortcut TEXT, Title TEXT, Description TEXT);
+CREATE TABLE DictionaryElementAttributes (ElementId INTEGER, Name TEXT, Value TEXT);
+CREATE TABLE UserRightsGroups (UserId INTEGER, ContractorRightGroup INTEGER);

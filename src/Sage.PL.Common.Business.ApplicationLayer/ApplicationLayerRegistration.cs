@@ -1,16 +1,23 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.BankAccounts.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ChargingInterest.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
+using Sage.PL.Common.Business.Interfaces.ChargingInterest;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Interfaces.Services;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
+using Sage.PL.Forte.Dictionaries.Interfaces.Services;
+using Sage.PL.Forte.Dictionaries.Services;
 using Unity;
 
 namespace Sage.PL.Common.Business.ApplicationLayer
@@ -93,6 +100,10 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterDictionaries(IUnityContainer container)
         {
+            container.RegisterType<IDictionaryService, DictionaryService>();
+            container.RegisterType<IDictionaryElementsRepository, DictionaryElementsRepository>();
+            container.RegisterType<IChargingInterestUIService, ChargingInterestUIService>();
+            RegisterDataOperations<BankAccountsDataOperationsServiceWithGui>(container, BankAccountsDataOperationsServiceWithGui.GetDataXPathsFor("Contractor"));
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace Sage.PL.Common.Business.Interfaces.Dictionaries.Enums
+{
+    public enum MultiSelectType
+    {
+        Grupy,
+        Magazyny
+    }
+}

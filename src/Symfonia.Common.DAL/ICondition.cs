@@ -1,0 +1,10 @@
+using System.Data;
+
+namespace Symfonia.Common.DAL
+{
+    public interface ICondition
+    {
+        DataColumn Column { get; }
+        object Value { get; }
+    }
+}

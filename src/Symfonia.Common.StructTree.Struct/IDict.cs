@@ -1,0 +1,7 @@
+namespace Symfonia.Common.StructTree.Struct
+{
+    /// <summary>A dictionary; ToString gives its name.</summary>
+    public interface IDict
+    {
+    }
+}
