@@ -48,8 +48,7 @@ namespace Tests
             AddElement(JpkV7, 2, "FP", type: "Sale");
             AddElement(JpkV7, 3, "IMP", type: "Purchase");
             AddElement(JpkV7, 4, "EE", type: "Both");
-            AddElement(JpkV7, 5, "WSTO");
-            DbAccess.Execute("INSERT INTO DictionaryElementAttributes (ElementId, Name, Value) VALUES (5, 'Inny atrybut', 'x')");
+            AddElement(JpkV7, 5, "WSTO", type: "");
 
             var model = JpkV7Model("FP,IMP");
 
