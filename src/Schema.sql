@@ -17,3 +17,7 @@ CREATE TABLE LayoutSettings (UserId INTEGER, App TEXT, SettingKey TEXT, SettingN
 CREATE TABLE CardIndexTags (Entity TEXT, ObjectId INTEGER, Tag TEXT);
 
 -- Dictionaries, bank accounts
+CREATE TABLE Dictionaries (Guid TEXT PRIMARY KEY, Name TEXT);
+CREATE TABLE DictionaryElements (Id INTEGER PRIMARY KEY, DictionaryGuid TEXT, Shortcut TEXT, Title TEXT, Description TEXT);
+CREATE TABLE DictionaryElementAttributes (ElementId INTEGER, Name TEXT, Value TEXT);
+CREATE TABLE UserRightsGroups (UserId INTEGER, ContractorRightGroup INTEGER);
