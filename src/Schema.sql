@@ -15,5 +15,11 @@ CREATE TABLE KsefCertificates (Id INTEGER PRIMARY KEY AUTOINCREMENT, Name TEXT, 
 CREATE TABLE KsefCertificatesUsers (UserId INTEGER PRIMARY KEY, CertificateId INTEGER NOT NULL);
 
 -- Column layouts, search columns and markers
+CREATE TABLE LayoutSettings (UserId INTEGER, App TEXT, SettingKey TEXT, SettingName TEXT, LastUsed INTEGER NOT NULL, Irremovable INTEGER NOT NULL, Value TEXT);
+CREATE TABLE CardIndexTags (Entity TEXT, ObjectId INTEGER, Tag TEXT);
 
 -- Dictionaries, bank accounts
+CREATE TABLE Dictionaries (Guid TEXT PRIMARY KEY, Name TEXT);
+CREATE TABLE DictionaryElements (Id INTEGER PRIMARY KEY, DictionaryGuid TEXT, Shortcut TEXT, Title TEXT, Description TEXT);
+CREATE TABLE DictionaryElementAttributes (ElementId INTEGER, Name TEXT, Value TEXT);
+CREATE TABLE UserRightsGroups (UserId INTEGER, ContractorRightGroup INTEGER);

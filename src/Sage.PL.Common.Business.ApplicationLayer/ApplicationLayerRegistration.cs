@@ -1,23 +1,38 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.BankAccounts.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ChargingInterest.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Ksef.Services;
+using Sage.PL.Common.Business.ApplicationLayer.Server.Contractors.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
+using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Services;
+using Sage.PL.Common.Business.Infrastructure.CardIndex.Repositories;
 using Sage.PL.Common.Business.Infrastructure.Certificates;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Infrastructure.KsefCertificates.Repositories;
-using Sage.PL.Common.Business.Interfaces;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
+using Sage.PL.Common.Business.Infrastructure.UserSettings.Repositories;
+using Sage.PL.Common.Business.Interfaces;
+using Sage.PL.Common.Business.Interfaces.ChargingInterest;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.Common;
+using Sage.PL.Common.Business.Interfaces.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Interfaces.Ksef;
 using Sage.PL.Common.Business.Interfaces.KsefCertificates;
 using Sage.PL.Common.Business.Interfaces.Services;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
+using Sage.PL.Common.Interfaces;
+using Sage.PL.Common.Interfaces.CardIndex;
 using Sage.PL.Common.Interfaces.Certificates;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
+using Sage.PL.Forte.Dictionaries.Interfaces.Services;
+using Sage.PL.Forte.Dictionaries.Services;
 using Unity;
 
 namespace Sage.PL.Common.Business.ApplicationLayer
@@ -100,10 +115,22 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterUserSettings(IUnityContainer container)
         {
+            container.RegisterType<ICommonLayoutSettingsRepository, CommonLayoutSettingsRepository>();
+            container.RegisterType<ICommonLayoutSettingsService, CommonLayoutSettingsService>();
+            container.RegisterType<ICardIndexSearchFilterChooserService, CardIndexSearchFilterChooserService>();
+            container.RegisterType<ISearchColumnFilter, SearchColumnFilterService>();
+            container.RegisterType(typeof(ICardIndexTagRepository<>), typeof(CardIndexTagRepository<>));
+            container.RegisterType(typeof(IMarkerSelectionService<>), typeof(MarkerSelectionServiceWithGui<>));
+            RegisterDataOperations<UserSettingsUIDataOperationsService>(container, UserSettingsUIDataOperationsService.DataXPaths);
+            RegisterDataOperations<SearchColumnFilterDataOperationsService>(container, SearchColumnFilterDataOperationsService.DataXPaths);
         }
 
         private static void RegisterDictionaries(IUnityContainer container)
         {
+            container.RegisterType<IDictionaryService, DictionaryService>();
+            container.RegisterType<IDictionaryElementsRepository, DictionaryElementsRepository>();
+            container.RegisterType<IChargingInterestUIService, ChargingInterestUIService>();
+            RegisterDataOperations<BankAccountsDataOperationsServiceWithGui>(container, BankAccountsDataOperationsServiceWithGui.GetDataXPathsFor("Contractor"));
         }
     }
 }
