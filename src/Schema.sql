@@ -7,6 +7,11 @@ CREATE TABLE SodCloudDocumentPreviews (DocumentGuid TEXT PRIMARY KEY, SodDocumen
 CREATE TABLE SodCloudEvents (Id INTEGER PRIMARY KEY AUTOINCREMENT, DocumentGuid TEXT, JsonEvent TEXT, TimeStamp DATETIME);
 
 -- Contact persons
+CREATE TABLE Contractors (Id INTEGER PRIMARY KEY AUTOINCREMENT, Shortcut TEXT, Name TEXT, Nip TEXT, Email TEXT);
+CREATE TABLE ContactPersons (Id INTEGER PRIMARY KEY AUTOINCREMENT, ContractorId INTEGER, FirstName TEXT, SurName TEXT, Name TEXT, IsActive INTEGER NOT NULL DEFAULT 1, SupervisorId INTEGER);
+CREATE TABLE ContactDetails (Id INTEGER PRIMARY KEY AUTOINCREMENT, ContactPersonId INTEGER, Type INTEGER, Content TEXT, DocumentTypes TEXT);
+CREATE TABLE ContactPersonDocuments (ContactPersonId INTEGER, DocumentNo TEXT);
+CREATE TABLE Parameters (Name TEXT PRIMARY KEY, Value TEXT);
 
 -- Attachments and HTML preview
 

@@ -27,6 +27,7 @@ namespace Stubs
             container.RegisterInstance<IPermissionsManager>(permissions);
             container.RegisterInstance<IModulePermissionService>(permissions);
             container.RegisterInstance<IApplicationInfo>(new ApplicationInfoStub { ModuleCode = "HMF" });
+            container.RegisterInstance<Sage.PL.Subjects.Interfaces.Contractors.Services.IContractorsSynchronizationService>(new TaxPayerRegisterStub());
             ApplicationLayerRegistration.Register(container);
             return container;
         }

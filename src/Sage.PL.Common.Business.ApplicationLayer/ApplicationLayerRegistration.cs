@@ -1,16 +1,26 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ContactPersons.Services;
+using Sage.PL.Common.Business.ApplicationLayer.SchedulerActivities.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.ContactPersons.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Settings.Repositories;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.ContactPerson;
+using Sage.PL.Common.Business.Interfaces.ContactPersons;
 using Sage.PL.Common.Business.Interfaces.Services;
+using Sage.PL.Common.Business.Interfaces.Settings.Repositories;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
+using Sage.PL.Subjects.Infrastructure.Contractors.Repositories;
+using Sage.PL.Subjects.Interfaces.Contractors.Repositories;
 using Unity;
 
 namespace Sage.PL.Common.Business.ApplicationLayer
@@ -77,6 +87,18 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterContactPersons(IUnityContainer container)
         {
+            container.RegisterType<IContactPersonRepository, ContactPersonRepository>();
+            container.RegisterType<IContactsDocumentUseRepository, ContactsDocumentUseRepository>();
+            container.RegisterType<IContractorsRepository, ContractorsRepository>();
+            container.RegisterType<IParametersRepository, ParametersRepository>();
+            container.RegisterType<ITaxPayerSettingsRepository, TaxPayerSettingsRepository>();
+            container.RegisterType<ITaxPayerDataSyncService<Interfaces.Metadata.DTO.ContactPerson>, TaxPayerDataSyncService<Interfaces.Metadata.DTO.ContactPerson>>();
+            container.RegisterType<ISchedulerActivityOpenerService, SchedulerActivityOpenerService>();
+            container.RegisterType<IContactPersonsService, ContactPersonsService>();
+            container.RegisterType<IContractorContactPersonsService, ContractorContactPersonsService>();
+            container.RegisterType<IContactPersonEmailService, ContactPersonEmailService>();
+            container.RegisterType<IContactPersonSupervisorSelectorService, ContactPersonSupervisorSelectorService>();
+            RegisterDataOperations<ContactPersonDataOperationsService>(container, ContactPersonDataOperationsService.DataXPaths);
         }
 
         private static void RegisterAttachments(IUnityContainer container)

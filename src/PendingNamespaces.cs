@@ -1,0 +1,3 @@
+// Namespaces owned by other areas, imported by ContactPersonSupervisorSelectorService; removed at merge.
+namespace Sage.PL.Common.Tools { }
+namespace Symfonia.Common.DAL { }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Sage.PL.Common.Business.Interfaces.ContactPerson
+{
+    public interface IContactPersonSupervisorSelectorService
+    {
+        bool SelectSupervisor(IEnumerable<int> selectedIds);
+    }
+}

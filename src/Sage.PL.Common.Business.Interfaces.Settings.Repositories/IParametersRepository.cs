@@ -1,0 +1,7 @@
+namespace Sage.PL.Common.Business.Interfaces.Settings.Repositories
+{
+    public interface IParametersRepository
+    {
+        int MaxContractorShortcutLength();
+    }
+}

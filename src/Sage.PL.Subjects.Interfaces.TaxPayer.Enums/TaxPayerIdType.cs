@@ -1,0 +1,9 @@
+namespace Sage.PL.Subjects.Interfaces.TaxPayer.Enums
+{
+    public enum TaxPayerIdType
+    {
+        NIP,
+        REGON,
+        KRS
+    }
+}
