@@ -387,7 +387,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services
             var typeValues = dto.ContactDetails.GetItems<int>(nameof(Interfaces.Metadata.DTO.ContactDetail.Type));
             var types = Enumerable.Range(1, 6).ToList(); // 1 do 6
             var diffValues = types.Except(typeValues);
-            var nextType = (Interfaces.Metadata.DTO.ContactDetail.CMType)(diffValues?.FirstOrDefault() ?? 1);
+            var nextType = (Interfaces.Metadata.DTO.ContactDetail.CMType)(diffValues?.Cast<int?>().FirstOrDefault() ?? 1);
             var lastContactDetailItem = dto.ContactDetails.Get<Interfaces.Metadata.DTO.ContactDetail>(contactDetailsCount - 1);
 
             dto.AddContactDetail(nextType, "", null, lastContactDetailItem);
