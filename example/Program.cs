@@ -1,6 +1,8 @@
 using System;
+using System.Xml.Linq;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers.DTO;
+using Sage.PL.Common.Metadata.API.Services;
 using Stubs;
 using Unity;
 
@@ -24,6 +26,21 @@ namespace Example
             {
                 var user = cloudUsers.GetDesktopUser(email);
                 Console.WriteLine($"{email}: {user.DesktopUserLogin ?? "(brak)"}, zintegrowany: {user.IsIntegrated}");
+            }
+
+            var engine = (FormsEngine)container.Resolve<IPopupUIService>();
+            foreach (var contact in new[]
+            {
+                "<ContactPerson><FirstName>Jan</FirstName><SurName>Kowalski</SurName><Tags>klient</Tags><ContactDetails><ContactDetail><Type>3</Type><Content>jan.kowalski@firma.pl</Content></ContactDetail></ContactDetails></ContactPerson>",
+                "<ContactPerson><FirstName /><ContactDetails><ContactDetail><Type>3</Type><Content>jan.kowalski@</Content></ContactDetail></ContactDetails></ContactPerson>"
+            })
+            {
+                var messages = engine.Run("/ContactPerson", "Validation", XDocument.Parse(contact)).Messages;
+                Console.WriteLine(messages.Count == 0 ? "Kontakt poprawny." : "Kontakt z błędami:");
+                foreach (var message in messages)
+                {
+                    Console.WriteLine($"  {message.DataXPath}: {message.Message}");
+                }
             }
         }
     }
