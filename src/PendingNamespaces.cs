@@ -1,3 +1,2 @@
 // Namespaces owned by other areas, imported by ContactPersonSupervisorSelectorService; removed at merge.
 namespace Sage.PL.Common.Tools { }
-namespace Symfonia.Common.DAL { }

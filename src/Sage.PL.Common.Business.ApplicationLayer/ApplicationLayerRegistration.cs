@@ -1,17 +1,22 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.BankAccounts.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ChargingInterest.Services;
 using Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services;
 using Sage.PL.Common.Business.ApplicationLayer.ContactPersons.Services;
 using Sage.PL.Common.Business.ApplicationLayer.SchedulerActivities.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
 using Sage.PL.Common.Business.Infrastructure.ContactPersons.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Infrastructure.Settings.Repositories;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
+using Sage.PL.Common.Business.Interfaces.ChargingInterest;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
 using Sage.PL.Common.Business.Interfaces.ContactPerson;
 using Sage.PL.Common.Business.Interfaces.ContactPersons;
+using Sage.PL.Common.Business.Interfaces.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Interfaces.Services;
 using Sage.PL.Common.Business.Interfaces.Settings.Repositories;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
@@ -19,6 +24,8 @@ using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
+using Sage.PL.Forte.Dictionaries.Interfaces.Services;
+using Sage.PL.Forte.Dictionaries.Services;
 using Sage.PL.Subjects.Infrastructure.Contractors.Repositories;
 using Sage.PL.Subjects.Interfaces.Contractors.Repositories;
 using Unity;
@@ -115,6 +122,10 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterDictionaries(IUnityContainer container)
         {
+            container.RegisterType<IDictionaryService, DictionaryService>();
+            container.RegisterType<IDictionaryElementsRepository, DictionaryElementsRepository>();
+            container.RegisterType<IChargingInterestUIService, ChargingInterestUIService>();
+            RegisterDataOperations<BankAccountsDataOperationsServiceWithGui>(container, BankAccountsDataOperationsServiceWithGui.GetDataXPathsFor("Contractor"));
         }
     }
 }
