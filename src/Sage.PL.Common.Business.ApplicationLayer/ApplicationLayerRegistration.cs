@@ -3,20 +3,28 @@ using System.Linq;
 using Sage.PL.App.Interfaces;
 using Sage.PL.Common.Business.ApplicationLayer.BankAccounts.Services;
 using Sage.PL.Common.Business.ApplicationLayer.ChargingInterest.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ContactPersons.Services;
+using Sage.PL.Common.Business.ApplicationLayer.SchedulerActivities.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Server.Contractors.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
 using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Interfaces;
 using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Services;
 using Sage.PL.Common.Business.Infrastructure.CardIndex.Repositories;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.ContactPersons.Repositories;
 using Sage.PL.Common.Business.Infrastructure.Dictionaries.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Settings.Repositories;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
 using Sage.PL.Common.Business.Infrastructure.UserSettings.Repositories;
 using Sage.PL.Common.Business.Interfaces.ChargingInterest;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
 using Sage.PL.Common.Business.Interfaces.Common;
+using Sage.PL.Common.Business.Interfaces.ContactPerson;
+using Sage.PL.Common.Business.Interfaces.ContactPersons;
 using Sage.PL.Common.Business.Interfaces.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Interfaces.Services;
+using Sage.PL.Common.Business.Interfaces.Settings.Repositories;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
 using Sage.PL.Common.Interfaces;
 using Sage.PL.Common.Interfaces.CardIndex;
@@ -26,6 +34,8 @@ using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
 using Sage.PL.Forte.Dictionaries.Interfaces.Services;
 using Sage.PL.Forte.Dictionaries.Services;
+using Sage.PL.Subjects.Infrastructure.Contractors.Repositories;
+using Sage.PL.Subjects.Interfaces.Contractors.Repositories;
 using Unity;
 
 namespace Sage.PL.Common.Business.ApplicationLayer
@@ -92,6 +102,18 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterContactPersons(IUnityContainer container)
         {
+            container.RegisterType<IContactPersonRepository, ContactPersonRepository>();
+            container.RegisterType<IContactsDocumentUseRepository, ContactsDocumentUseRepository>();
+            container.RegisterType<IContractorsRepository, ContractorsRepository>();
+            container.RegisterType<IParametersRepository, ParametersRepository>();
+            container.RegisterType<ITaxPayerSettingsRepository, TaxPayerSettingsRepository>();
+            container.RegisterType<ITaxPayerDataSyncService<Interfaces.Metadata.DTO.ContactPerson>, TaxPayerDataSyncService<Interfaces.Metadata.DTO.ContactPerson>>();
+            container.RegisterType<ISchedulerActivityOpenerService, SchedulerActivityOpenerService>();
+            container.RegisterType<IContactPersonsService, ContactPersonsService>();
+            container.RegisterType<IContractorContactPersonsService, ContractorContactPersonsService>();
+            container.RegisterType<IContactPersonEmailService, ContactPersonEmailService>();
+            container.RegisterType<IContactPersonSupervisorSelectorService, ContactPersonSupervisorSelectorService>();
+            RegisterDataOperations<ContactPersonDataOperationsService>(container, ContactPersonDataOperationsService.DataXPaths);
         }
 
         private static void RegisterAttachments(IUnityContainer container)
