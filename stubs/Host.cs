@@ -29,6 +29,7 @@ namespace Stubs
             container.RegisterInstance<IModulePermissionService>(permissions);
             container.RegisterInstance<IApplicationInfo>(new ApplicationInfoStub { ModuleCode = "HMF" });
             container.RegisterInstance<ICertificatePasswordUIService>(new CertificatePasswordPromptStub());
+            container.RegisterInstance<Sage.PL.Subjects.Interfaces.Contractors.Services.IContractorsSynchronizationService>(new TaxPayerRegisterStub());
             ApplicationLayerRegistration.Register(container);
             return container;
         }
