@@ -211,7 +211,6 @@ namespace Tests
         [Fact]
         public void ContactPersonPreview()
         {
-            DbAccess.Execute("CREATE TABLE IF NOT EXISTS ContactPersons (Id, FirstName, SurName, Name)");
             DbAccess.Execute("INSERT INTO ContactPersons (Id, FirstName, SurName, Name) VALUES (5, 'Jan', 'Kowalski', 'Kowalski & Syn')");
             Add("foto.png", tag: "IsPhoto");
             Add("skan.png");

@@ -2,24 +2,56 @@ using System.Collections.Generic;
 using System.Linq;
 using Sage.PL.App.Interfaces;
 using Sage.PL.Common.Business.ApplicationLayer.Attachments.Services;
+using Sage.PL.Common.Business.ApplicationLayer.BankAccounts.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ChargingInterest.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services;
+using Sage.PL.Common.Business.ApplicationLayer.ContactPersons.Services;
 using Sage.PL.Common.Business.ApplicationLayer.HtmlPreview.Services;
+using Sage.PL.Common.Business.ApplicationLayer.Ksef.Services;
+using Sage.PL.Common.Business.ApplicationLayer.SchedulerActivities.Services;
+using Sage.PL.Common.Business.ApplicationLayer.Server.Contractors.Services;
 using Sage.PL.Common.Business.ApplicationLayer.Services;
+using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Interfaces;
+using Sage.PL.Common.Business.ApplicationLayer.UserSettings.Services;
 using Sage.PL.Common.Business.Infrastructure.Attachments.Repositories;
+using Sage.PL.Common.Business.Infrastructure.CardIndex.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Certificates;
 using Sage.PL.Common.Business.Infrastructure.CloudToDesktopUsers.Repositories;
+using Sage.PL.Common.Business.Infrastructure.ContactPersons.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Infrastructure.HtmlPreview;
-using Sage.PL.Common.Business.Interfaces.Attachments;
+using Sage.PL.Common.Business.Infrastructure.KsefCertificates.Repositories;
+using Sage.PL.Common.Business.Infrastructure.Settings.Repositories;
 using Sage.PL.Common.Business.Infrastructure.SodCloud.Repositories;
+using Sage.PL.Common.Business.Infrastructure.UserSettings.Repositories;
+using Sage.PL.Common.Business.Interfaces;
+using Sage.PL.Common.Business.Interfaces.Attachments;
+using Sage.PL.Common.Business.Interfaces.ChargingInterest;
 using Sage.PL.Common.Business.Interfaces.CloudToDesktopUsers;
+using Sage.PL.Common.Business.Interfaces.Common;
+using Sage.PL.Common.Business.Interfaces.ContactPerson;
+using Sage.PL.Common.Business.Interfaces.ContactPersons;
+using Sage.PL.Common.Business.Interfaces.Dictionaries.Repositories;
 using Sage.PL.Common.Business.Interfaces.HtmlPreview.Repositories;
 using Sage.PL.Common.Business.Interfaces.HtmlPreview.Services;
+using Sage.PL.Common.Business.Interfaces.Ksef;
+using Sage.PL.Common.Business.Interfaces.KsefCertificates;
 using Sage.PL.Common.Business.Interfaces.Services;
+using Sage.PL.Common.Business.Interfaces.Settings.Repositories;
 using Sage.PL.Common.Business.Interfaces.SodCloud.Repositories;
+using Sage.PL.Common.Interfaces;
+using Sage.PL.Common.Interfaces.CardIndex;
+using Sage.PL.Common.Interfaces.Certificates;
 using Sage.PL.Common.Interfaces.StaticDependenciesWrappers.Windows;
 using Sage.PL.Common.Metadata.API.Repositories;
 using Sage.PL.Common.Metadata.API.Services;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Repositories;
 using Sage.PL.Common.Metadata.ApplicationLayer.Server.Tools;
 using Sage.PL.Common.StaticDependenciesWrappers.Windows;
+using Sage.PL.Forte.Dictionaries.Interfaces.Services;
+using Sage.PL.Forte.Dictionaries.Services;
+using Sage.PL.Subjects.Infrastructure.Contractors.Repositories;
+using Sage.PL.Subjects.Interfaces.Contractors.Repositories;
 using Sage.PL.Users.Interfaces.Services;
 using Sage.PL.Users.Services;
 using Unity;
@@ -88,6 +120,18 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterContactPersons(IUnityContainer container)
         {
+            container.RegisterType<IContactPersonRepository, ContactPersonRepository>();
+            container.RegisterType<IContactsDocumentUseRepository, ContactsDocumentUseRepository>();
+            container.RegisterType<IContractorsRepository, ContractorsRepository>();
+            container.RegisterType<IParametersRepository, ParametersRepository>();
+            container.RegisterType<ITaxPayerSettingsRepository, TaxPayerSettingsRepository>();
+            container.RegisterType<ITaxPayerDataSyncService<Interfaces.Metadata.DTO.ContactPerson>, TaxPayerDataSyncService<Interfaces.Metadata.DTO.ContactPerson>>();
+            container.RegisterType<ISchedulerActivityOpenerService, SchedulerActivityOpenerService>();
+            container.RegisterType<IContactPersonsService, ContactPersonsService>();
+            container.RegisterType<IContractorContactPersonsService, ContractorContactPersonsService>();
+            container.RegisterType<IContactPersonEmailService, ContactPersonEmailService>();
+            container.RegisterType<IContactPersonSupervisorSelectorService, ContactPersonSupervisorSelectorService>();
+            RegisterDataOperations<ContactPersonDataOperationsService>(container, ContactPersonDataOperationsService.DataXPaths);
         }
 
         private static void RegisterAttachments(IUnityContainer container)
@@ -108,14 +152,30 @@ namespace Sage.PL.Common.Business.ApplicationLayer
 
         private static void RegisterKsef(IUnityContainer container)
         {
+            container.RegisterSingleton<ICertificateService, CertificateService>();
+            container.RegisterType<IKsefCertificatesRepository, KsefCertificatesRepository>();
+            container.RegisterType<IKsefCertificatesService, KsefCertificatesService>();
+            container.RegisterSingleton<IKsefQrCodeUrlGenerator, KsefQrCodeUrlGenerator>();
         }
 
         private static void RegisterUserSettings(IUnityContainer container)
         {
+            container.RegisterType<ICommonLayoutSettingsRepository, CommonLayoutSettingsRepository>();
+            container.RegisterType<ICommonLayoutSettingsService, CommonLayoutSettingsService>();
+            container.RegisterType<ICardIndexSearchFilterChooserService, CardIndexSearchFilterChooserService>();
+            container.RegisterType<ISearchColumnFilter, SearchColumnFilterService>();
+            container.RegisterType(typeof(ICardIndexTagRepository<>), typeof(CardIndexTagRepository<>));
+            container.RegisterType(typeof(IMarkerSelectionService<>), typeof(MarkerSelectionServiceWithGui<>));
+            RegisterDataOperations<UserSettingsUIDataOperationsService>(container, UserSettingsUIDataOperationsService.DataXPaths);
+            RegisterDataOperations<SearchColumnFilterDataOperationsService>(container, SearchColumnFilterDataOperationsService.DataXPaths);
         }
 
         private static void RegisterDictionaries(IUnityContainer container)
         {
+            container.RegisterType<IDictionaryService, DictionaryService>();
+            container.RegisterType<IDictionaryElementsRepository, DictionaryElementsRepository>();
+            container.RegisterType<IChargingInterestUIService, ChargingInterestUIService>();
+            RegisterDataOperations<BankAccountsDataOperationsServiceWithGui>(container, BankAccountsDataOperationsServiceWithGui.GetDataXPathsFor("Contractor"));
         }
     }
 }
