@@ -10,6 +10,7 @@ using Sage.PL.Common.Business.Infrastructure.DAL;
 using Sage.PL.Common.Interfaces;
 using Sage.PL.Common.Interfaces.Certificates;
 using Sage.PL.Common.Metadata.API.Services;
+using Sage.PL.Subjects.Interfaces.Contractors.Services;
 using Sage.PL.Users.Interfaces.Services;
 using Unity;
 
@@ -29,7 +30,7 @@ namespace Stubs
             container.RegisterInstance<IModulePermissionService>(permissions);
             container.RegisterInstance<IApplicationInfo>(new ApplicationInfoStub { ModuleCode = "HMF" });
             container.RegisterInstance<ICertificatePasswordUIService>(new CertificatePasswordPromptStub());
-            container.RegisterInstance<Sage.PL.Subjects.Interfaces.Contractors.Services.IContractorsSynchronizationService>(new TaxPayerRegisterStub());
+            container.RegisterInstance<IContractorsSynchronizationService>(new TaxPayerRegisterStub());
             ApplicationLayerRegistration.Register(container);
             return container;
         }
