@@ -47,4 +47,3 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Server.Contractors.Services
 // Imported by SearchColumnFilterService, nothing used from them.
 namespace Sage.PL.Administration.ApplicationLayer.Server.BaseData.GenericDictionary.Services { }
 namespace Sage.PL.Common.Business.InfrastructureLayer.Server.Repositories.LocalSettingsStore { }
-namespace Sage.PL.App.Interfaces.DynamicDataAccess { }
