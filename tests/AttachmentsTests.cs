@@ -222,6 +222,8 @@ namespace Tests
             Assert.Contains("font-family", html.Html);
             Assert.Null(Html.CreateHtml("Brak", 5));
             Assert.Null(Html.CreateHtml("ContactPerson", 6).Html);
+            DbAccess.Execute("INSERT INTO ContactPersons (Id, FirstName, SurName, Name) VALUES (7, 'Anna', 'Nowak', '<bez firmy>')");
+            Assert.Contains("<td>&lt;bez firmy&gt;</td>", Html.CreateHtml("ContactPerson", 7).Html);
             Assert.Contains("<h1>a &lt;b&gt;</h1>", Html.CreateHtml("a <b>", new Exception("c")).Html);
             Assert.Equal("<!DOCTYPE html><html/>", Html.CreateEmptyHtml().Html);
         }

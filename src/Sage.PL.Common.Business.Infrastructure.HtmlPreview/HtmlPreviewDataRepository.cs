@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using Sage.PL.Common.Business.Infrastructure.DAL;
 using Sage.PL.Common.Business.Interfaces.HtmlPreview;
@@ -25,7 +26,14 @@ namespace Sage.PL.Common.Business.Infrastructure.HtmlPreview
         private static object Content(object value)
         {
             var text = value is byte[] bytes ? Convert.ToBase64String(bytes) : value is DBNull ? "" : ValueConverter.ToString(value);
-            return text.StartsWith("<") ? XElement.Parse(text) : (object)text;
+            try
+            {
+                return text.StartsWith("<") ? XElement.Parse(text) : (object)text;
+            }
+            catch (XmlException)
+            {
+                return text;
+            }
         }
     }
 }
