@@ -155,17 +155,10 @@ namespace Tests
         [Fact]
         public void CertificateInStoreSignsWithoutPasswordAndIsImportedWhenUserChooses()
         {
-            var (installed, key) = MakeCertificate(false);
-            // Installed as Mono keeps it: the key in a container named after the certificate's hash.
-            var rsa = new RSACryptoServiceProvider(new CspParameters
-                { KeyContainerName = BitConverter.ToString(DigestUtilities.CalculateDigest("SHA-256", installed.GetTbsCertificate())).Replace("-", "") });
-            rsa.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)key));
-            rsa.PersistKeyInCsp = true;
-            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
-            {
-                store.Open(OpenFlags.ReadWrite);
-                store.Add(new X509Certificate2(installed.GetEncoded()));
-            }
+            X509Certificate installed;
+            AsymmetricKeyParameter key;
+            do (installed, key) = MakeCertificate(false);
+            while (!Install(installed, key));
 
             Assert.True(Verifies(CertificateLink(), installed));
             Assert.Empty(Prompt.Asked);
@@ -173,8 +166,30 @@ namespace Tests
             var (imported, _) = MakeCertificate(false);
             Prompt.Answers.Enqueue((Password, true));
             Assert.True(Verifies(CertificateLink(), imported));
-            var thumbprint = new X509Certificate2(imported.GetEncoded()).Thumbprint;
-            Assert.NotNull(Resolve<ICertificateService>().GetCertificateFromStoreByThumbprint(thumbprint, StoreLocation.CurrentUser));
+            Prompt.Answers.Enqueue((Password, false));
+            Assert.True(Verifies(CertificateLink(), imported));
+            Assert.True(Verifies(CertificateLink(), imported));
+        }
+
+        // Installed as Mono keeps it: the key in a container named after the certificate's hash. Mono's store drops
+        // about one key in twenty (it pads the key's numbers with zero bytes that its TLS library refuses): false then.
+        private static bool Install(X509Certificate certificate, AsymmetricKeyParameter key)
+        {
+            var rsa = new RSACryptoServiceProvider(new CspParameters
+                { KeyContainerName = BitConverter.ToString(DigestUtilities.CalculateDigest("SHA-256", certificate.GetTbsCertificate())).Replace("-", "") });
+            rsa.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)key));
+            rsa.PersistKeyInCsp = true;
+            var added = new X509Certificate2(certificate.GetEncoded());
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(added);
+            }
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store.Certificates.Find(X509FindType.FindByThumbprint, added.Thumbprint, false)[0].HasPrivateKey;
+            }
         }
 
         [Fact]

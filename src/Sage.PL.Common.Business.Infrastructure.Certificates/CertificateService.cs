@@ -34,7 +34,7 @@ namespace Sage.PL.Common.Business.Infrastructure.Certificates
             using (var store = new X509Store(StoreName.My, location))
             {
                 store.Open(OpenFlags.ReadOnly);
-                return store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false).OfType<X509Certificate2>().FirstOrDefault();
+                return store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false).OfType<X509Certificate2>().FirstOrDefault(c => c.HasPrivateKey);
             }
         }
 
