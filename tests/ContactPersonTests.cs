@@ -213,6 +213,13 @@ public class ContactPersonTests : TestHost
         Assert.Equal("Nie usunięto kontaktu 'Kowalski': jest użyty w dokumentach FV 1/2026, FV 2/2026.\nNie usunięto kontaktu nr 999.", warning.Replace("\r", ""));
         Assert.Equal(new[] { other }, service.RemoveContacts(new[] { other }, out IEnumerable<string> warnings));
         Assert.Empty(warnings);
+
+        // A row elsewhere still refers to the contact: its delete is refused and its details stay.
+        var kept = Contact(alfa, "Zieliński");
+        Detail(kept, 3, "z@firma.pl");
+        DbAccess.Execute("CREATE TRIGGER Used BEFORE DELETE ON ContactPersons BEGIN SELECT RAISE(ABORT, 'used'); END");
+        Assert.ThrowsAny<System.Exception>(() => service.RemoveContacts(new[] { kept }, out string _));
+        Assert.Equal(new[] { "z@firma.pl" }, DbAccess.Query("SELECT Content FROM ContactDetails", r => r.Get<string>("Content")));
     }
 
     [Fact]

@@ -67,10 +67,18 @@ namespace Sage.PL.Common.Business.Infrastructure.ContactPersons.Repositories
             var failed = new List<int>();
             foreach (var id in ids.ToList())
             {
-                DbAccess.Execute("DELETE FROM ContactDetails WHERE ContactPersonId = @p0", id);
-                if (DbAccess.Execute("DELETE FROM ContactPersons WHERE Id = @p0", id) == 0)
+                using (var connection = DbAccess.Open())
+                using (var transaction = connection.BeginTransaction())
                 {
-                    failed.Add(id);
+                    DbAccess.Execute(transaction, "DELETE FROM ContactDetails WHERE ContactPersonId = @p0", id);
+                    if (DbAccess.Execute(transaction, "DELETE FROM ContactPersons WHERE Id = @p0", id) == 0)
+                    {
+                        failed.Add(id);
+                    }
+                    else
+                    {
+                        transaction.Commit();
+                    }
                 }
             }
             notRemoved = failed;

@@ -32,6 +32,15 @@ namespace Sage.PL.Common.Business.Infrastructure.DAL
             }
         }
 
+        public static int Execute(DbTransaction transaction, string sql, params object[] args)
+        {
+            using (var command = CreateCommand(transaction.Connection, sql, args))
+            {
+                command.Transaction = transaction;
+                return command.ExecuteNonQuery();
+            }
+        }
+
         public static object Scalar(string sql, params object[] args)
         {
             using (var connection = Open())
