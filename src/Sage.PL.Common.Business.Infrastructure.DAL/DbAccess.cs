@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using System.Data.SqlClient;
 
 namespace Sage.PL.Common.Business.Infrastructure.DAL
 {
@@ -72,12 +73,7 @@ namespace Sage.PL.Common.Business.Infrastructure.DAL
             using (var connection = Open())
             using (var transaction = connection.BeginTransaction())
             {
-                using (var command = CreateCommand(connection, sql, args))
-                {
-                    command.Transaction = transaction;
-                    command.ExecuteNonQuery();
-                }
-                using (var command = CreateCommand(connection, $"SELECT MAX(Id) FROM {table}"))
+                using (var command = CreateCommand(connection, sql + (connection is SqlConnection ? "; SELECT SCOPE_IDENTITY()" : "; SELECT last_insert_rowid()"), args))
                 {
                     command.Transaction = transaction;
                     var id = Convert.ToInt32(command.ExecuteScalar());
