@@ -49,20 +49,22 @@ namespace Tests
             AddElement(JpkV7, 3, "IMP", type: "Purchase");
             AddElement(JpkV7, 4, "EE", type: "Both");
             AddElement(JpkV7, 5, "WSTO", type: "");
+            AddElement(JpkV7, 6, "BFK");
+            DbAccess.Execute("INSERT INTO DictionaryElementAttributes (ElementId, Name, Value) VALUES (6, 'Kolor', 'Czerwony')");
 
             var model = JpkV7Model("FP,IMP");
 
             Assert.Equal("Atrybuty dokumentów JPK_V7", model.Title);
-            Assert.Equal(new[] { "EE", "FP", "IMP", "MPP", "WSTO" }, model.JPKV7DocumentsAttributes.Select(a => a.Shortcut));
-            Assert.Equal(new[] { JPKV7DocumentsAttributeType.Both, JPKV7DocumentsAttributeType.Sale, JPKV7DocumentsAttributeType.Purchase,
+            Assert.Equal(new[] { "BFK", "EE", "FP", "IMP", "MPP", "WSTO" }, model.JPKV7DocumentsAttributes.Select(a => a.Shortcut));
+            Assert.Equal(new[] { JPKV7DocumentsAttributeType.Both, JPKV7DocumentsAttributeType.Both, JPKV7DocumentsAttributeType.Sale, JPKV7DocumentsAttributeType.Purchase,
                 JPKV7DocumentsAttributeType.Sale, JPKV7DocumentsAttributeType.Both }, model.JPKV7DocumentsAttributes.Select(a => a.Type).ToArray());
             Assert.Equal(new[] { "FP", "IMP" }, model.JPKV7DocumentsAttributes.Where(a => a.IsSelected).Select(a => a.Shortcut));
             Assert.Equal("Opis MPP", model.JPKV7DocumentsAttributes.Single(a => a.Shortcut == "MPP").Description);
 
             model.ReloadDocumentsAttributes(JPKV7DocumentsAttributeType.Purchase);
-            Assert.Equal(new[] { "EE", "IMP", "WSTO" }, model.JPKV7DocumentsAttributes.Select(a => a.Shortcut));
+            Assert.Equal(new[] { "BFK", "EE", "IMP", "WSTO" }, model.JPKV7DocumentsAttributes.Select(a => a.Shortcut));
             model.ReloadDocumentsAttributes(JPKV7DocumentsAttributeType.Sale);
-            Assert.Equal(new[] { "EE", "FP", "MPP", "WSTO" }, model.JPKV7DocumentsAttributes.Select(a => a.Shortcut));
+            Assert.Equal(new[] { "BFK", "EE", "FP", "MPP", "WSTO" }, model.JPKV7DocumentsAttributes.Select(a => a.Shortcut));
 
             foreach (var attribute in model.JPKV7DocumentsAttributes)
             {

@@ -130,7 +130,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Dictionaries.ViewModels
                     Shortcut = elem.Shortcut,
                     Description = elem.Description,
                     IsSelected = IsShortcutInSelectedAttribute(elem.Shortcut),
-                    Type = Enum.TryParse(elem.ExtendedAttributes?.FirstOrDefault(att => att.Name.Equals("Typ atrybutu dokumentu JPK V7")).Value.ToString(), out JPKV7DocumentsAttributeType parsedType)
+                    Type = Enum.TryParse(elem.ExtendedAttributes?.FirstOrDefault(att => att.Name.Equals("Typ atrybutu dokumentu JPK V7"))?.Value?.ToString(), out JPKV7DocumentsAttributeType parsedType)
                         ? parsedType : JPKV7DocumentsAttributeType.Both
                 });
             }
