@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using Org.BouncyCastle.Asn1.Sec;
+using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
@@ -40,14 +41,21 @@ namespace Sage.PL.Common.Business.Infrastructure.Certificates
 
         /// <summary>
         /// Signs the data (UTF-8, SHA-256) with the given encrypted key, or with the certificate's own key when none is
-        /// given: RSA-PSS (salt 32) for RSA keys, ECDSA as r||s for EC keys; Base64URL.
+        /// given: RSA-PSS (salt 32) for RSA keys, ECDSA as r||s for EC keys; Base64URL. A certificate's key that its store
+        /// does not let out signs in the store.
         /// </summary>
         public string ComputeUrlEncodedSignedSignature(string data, X509Certificate2 certificate, string privateKey, string password)
         {
             var key = string.IsNullOrEmpty(privateKey) ? GetCertificateKey(certificate) : ReadKey(privateKey, password);
+            var bytes = Encoding.UTF8.GetBytes(data);
+            if (key == null)
+            {
+                var rsa = certificate.GetRSAPrivateKey();
+                return (rsa != null ? rsa.SignData(bytes, HashAlgorithmName.SHA256, RSASignaturePadding.Pss)
+                    : certificate.GetECDsaPrivateKey().SignData(bytes, HashAlgorithmName.SHA256)).EncodeBase64UrlToString();
+            }
             var signer = SignerUtilities.GetSigner(key is RsaKeyParameters ? "SHA256withRSAandMGF1" : "SHA256withPLAIN-ECDSA");
             signer.Init(true, key);
-            var bytes = Encoding.UTF8.GetBytes(data);
             signer.BlockUpdate(bytes, 0, bytes.Length);
             return signer.GenerateSignature().EncodeBase64UrlToString();
         }
@@ -88,15 +96,23 @@ namespace Sage.PL.Common.Business.Infrastructure.Certificates
             return PrivateKeyFactory.DecryptKey(password.ToCharArray(), pem.Content);
         }
 
+        // Null when the store does not let the key out.
         private static AsymmetricKeyParameter GetCertificateKey(X509Certificate2 certificate)
         {
-            var rsa = certificate.GetRSAPrivateKey();
-            if (rsa != null)
+            try
             {
-                return DotNetUtilities.GetRsaKeyPair(rsa.ExportParameters(true)).Private;
+                var rsa = certificate.GetRSAPrivateKey();
+                if (rsa != null)
+                {
+                    return DotNetUtilities.GetRsaKeyPair(rsa.ExportParameters(true)).Private;
+                }
+                var ec = certificate.GetECDsaPrivateKey().ExportParameters(true);
+                return new ECPrivateKeyParameters("EC", new BigInteger(1, ec.D), new DerObjectIdentifier(ec.Curve.Oid.Value));
             }
-            var ec = certificate.GetECDsaPrivateKey().ExportParameters(true);
-            return new ECPrivateKeyParameters("EC", new BigInteger(1, ec.D), SecObjectIdentifiers.SecP256r1);
+            catch (CryptographicException)
+            {
+                return null;
+            }
         }
     }
 }
