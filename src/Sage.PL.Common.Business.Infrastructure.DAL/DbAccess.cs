@@ -90,7 +90,7 @@ namespace Sage.PL.Common.Business.Infrastructure.DAL
             {
                 names[i] = "@p" + (first + i);
             }
-            return "(" + string.Join(", ", names) + ")";
+            return count == 0 ? "(NULL)" : "(" + string.Join(", ", names) + ")";
         }
 
         public static T Get<T>(this IDataRecord record, string column)

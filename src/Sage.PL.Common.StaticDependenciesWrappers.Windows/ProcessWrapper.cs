@@ -5,6 +5,6 @@ namespace Sage.PL.Common.StaticDependenciesWrappers.Windows
 {
     public class ProcessWrapper : IProcessWrapper
     {
-        public void Start(string fileName) => Process.Start(fileName);
+        public void Start(string fileName) => Process.Start(fileName)?.Dispose();
     }
 }

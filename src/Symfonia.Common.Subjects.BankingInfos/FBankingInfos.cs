@@ -39,8 +39,7 @@ namespace Symfonia.Common.Subjects.BankingInfos
             {
                 return new CResult(false);
             }
-            Banks.TryGetValue(number.Substring(2, 4), out bank);
-            return new CResult(true);
+            return new CResult(Banks.TryGetValue(number.Substring(2, 4), out bank));
         }
 
         private static Dictionary<string, string[]> Banks

@@ -77,7 +77,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
 			var urlLinkOriginal = urlLink;
 
 			// Sprawdzenie czy to www lub ftp
-			if (!urlLink.StartsWith(Http) && !urlLink.StartsWith(Https) && !urlLink.StartsWith(Ftp))
+			if (!urlLink.StartsWith(Http, StringComparison.OrdinalIgnoreCase) && !urlLink.StartsWith(Https, StringComparison.OrdinalIgnoreCase) && !urlLink.StartsWith(Ftp, StringComparison.OrdinalIgnoreCase))
 			{
 				urlLink = Http + urlLink;
 			}

@@ -27,7 +27,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Dictionaries.ViewModels
 
 		private IDictionaryElementsRepository dictionaryElementsRepository;
 
-		private IEnumerable<MultiSelectElement> dictionaryElements;
+		private IEnumerable<MultiSelectElement> dictionaryElements = Enumerable.Empty<MultiSelectElement>();
 
 		private string title;
 

@@ -376,7 +376,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
                     return new OperationResult(operationArgs, false);
                 }
 
-                var folderChooser = new FolderBrowserDialog
+                using var folderChooser = new FolderBrowserDialog
                 {
                     SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                     Description = "Wybierz folder zapisu plików"
