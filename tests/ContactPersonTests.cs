@@ -39,11 +39,11 @@ public class ContactPersonTests : TestHost
     private static Dictionary<string, object> P(string name, object value) => new Dictionary<string, object> { [name] = value };
 
     private static int Contractor(string name, string nip = null, string email = null)
-        => DbAccess.Insert("INSERT INTO Contractors (Shortcut, Name, Nip, Email) VALUES (@p0, @p0, @p1, @p2)", "Contractors", name, nip, email);
+        => DbAccess.Insert("INSERT INTO Contractors (Shortcut, Name, Nip, Email) VALUES (@p0, @p0, @p1, @p2)", name, nip, email);
 
     private static int Contact(int? contractorId, string surName, int? supervisorId = null, bool active = true)
         => DbAccess.Insert("INSERT INTO ContactPersons (ContractorId, SurName, SupervisorId, IsActive) VALUES (@p0, @p1, @p2, @p3)",
-            "ContactPersons", contractorId, surName, supervisorId, active);
+            contractorId, surName, supervisorId, active);
 
     private static void Detail(int contactId, int type, string content, string docs = null)
         => DbAccess.Execute("INSERT INTO ContactDetails (ContactPersonId, Type, Content, DocumentTypes) VALUES (@p0, @p1, @p2, @p3)", contactId, type, content, docs);

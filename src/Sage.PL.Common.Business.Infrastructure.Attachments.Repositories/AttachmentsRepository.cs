@@ -51,7 +51,7 @@ namespace Sage.PL.Common.Business.Infrastructure.Attachments.Repositories
         public int CreateAttachment(AttachmentMetadata metadata, byte[] content)
         {
             return DbAccess.Insert("INSERT INTO Attachments (Name, Description, OwnerType, OwnerId, CreatedByUserId, CreatedDateTime, ModuleCode, ShouldSend, IsPrivate, UrlLink, Tags, Content) " +
-                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)", "Attachments",
+                "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
                 metadata.Name, metadata.Description, metadata.OwnerType, metadata.OwnerId, metadata.CreatedByUserId, metadata.CreatedDateTime,
                 metadata.ModuleCode, metadata.ShouldSend, metadata.IsPrivate, metadata.UrlLink, string.Join(",", metadata.Tags ?? new string[0]), content);
         }

@@ -68,18 +68,12 @@ namespace Sage.PL.Common.Business.Infrastructure.DAL
         }
 
         /// <summary>Runs an INSERT and returns the Id it gave the new row.</summary>
-        public static int Insert(string sql, string table, params object[] args)
+        public static int Insert(string sql, params object[] args)
         {
             using (var connection = Open())
-            using (var transaction = connection.BeginTransaction())
+            using (var command = CreateCommand(connection, sql + (connection is SqlConnection ? "; SELECT SCOPE_IDENTITY()" : "; SELECT last_insert_rowid()"), args))
             {
-                using (var command = CreateCommand(connection, sql + (connection is SqlConnection ? "; SELECT SCOPE_IDENTITY()" : "; SELECT last_insert_rowid()"), args))
-                {
-                    command.Transaction = transaction;
-                    var id = Convert.ToInt32(command.ExecuteScalar());
-                    transaction.Commit();
-                    return id;
-                }
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
 

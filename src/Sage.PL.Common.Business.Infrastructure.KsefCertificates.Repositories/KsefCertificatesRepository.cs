@@ -15,7 +15,7 @@ namespace Sage.PL.Common.Business.Infrastructure.KsefCertificates.Repositories
             foreach (var c in certificates)
             {
                 c.Id = DbAccess.Insert("INSERT INTO KsefCertificates (Name, ValidFrom, ValidTo, CrtData, KeyData) VALUES (@p0, @p1, @p2, @p3, @p4)",
-                    "KsefCertificates", c.Name, c.ValidFrom, c.ValidTo, c.CrtData, c.KeyData);
+                    c.Name, c.ValidFrom, c.ValidTo, c.CrtData, c.KeyData);
             }
         }
 

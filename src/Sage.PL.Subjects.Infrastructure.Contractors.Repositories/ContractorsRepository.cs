@@ -23,7 +23,7 @@ namespace Sage.PL.Subjects.Infrastructure.Contractors.Repositories
             {
                 return null;
             }
-            return DbAccess.Insert("INSERT INTO Contractors (Shortcut, Name, Nip) VALUES (@p0, @p1, @p2)", "Contractors", shortcut, name, nip);
+            return DbAccess.Insert("INSERT INTO Contractors (Shortcut, Name, Nip) VALUES (@p0, @p1, @p2)", shortcut, name, nip);
         }
     }
 }
