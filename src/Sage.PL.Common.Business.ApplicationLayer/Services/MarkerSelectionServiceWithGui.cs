@@ -39,11 +39,11 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Services
 
             if (result.OperationResult == MessageResult.Ok)
             {
-                var selectFactor = _dtoFactory.CreateFromData<MarkerSelection>(result.ResultData);
+                var markerSelection = _dtoFactory.CreateFromData<MarkerSelection>(result.ResultData);
 
-                if (selectFactor.Marker.Value != null)
+                if (markerSelection.Marker.Value != null)
                 {
-                    _tagsRepository.SetTags(selectedIds, MarkerHelper.GetVisibleValue(selectFactor.Marker.Value));
+                    _tagsRepository.SetTags(selectedIds, MarkerHelper.GetVisibleValue(markerSelection.Marker.Value));
                     return true;
                 }
             }
@@ -52,9 +52,9 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Services
 
         private PopupServiceResult ShowPopup(int selectedRows)
         {
-            var selectFactor = CreateMarkerSelectionDto();
-            selectFactor.SelectedRows.Value = selectedRows;
-            var popupArgs = CreatePopupServiceArgs(selectFactor);
+            var markerSelection = CreateMarkerSelectionDto();
+            markerSelection.SelectedRows.Value = selectedRows;
+            var popupArgs = CreatePopupServiceArgs(markerSelection);
             var presentationArgs = CreatePopupPresentationArgs();
 
             return _popupUIService.Show(popupArgs, presentationArgs);
@@ -88,13 +88,13 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Services
             };
         }
 
-        private PopupServiceArgs CreatePopupServiceArgs(MarkerSelection selectFactor)
+        private PopupServiceArgs CreatePopupServiceArgs(MarkerSelection markerSelection)
         {
             return new PopupServiceArgs()
             {
                 DataMetadata = GetDataMetadataXml(),
                 UiMetadata = GetUIMetadata(),
-                InitialData = selectFactor.Xml,
+                InitialData = markerSelection.Xml,
                 PossibleButtons = PossibleResults.OkCancel,
             };
         }

@@ -449,12 +449,12 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
 
             var notMatchingFilesName = new List<string>();
             bool wasWrongFileExtensions = false;
-            var resultComponent = new FileFormatChecker();
+            var formatChecker = new FileFormatChecker();
             string formatCheckingMessage = null;
 
             foreach (var fileName in openFileDialog.FileNames)
             {
-                if (!resultComponent.CheckIfFormatIsOk(Path.GetExtension(fileName), ref formatCheckingMessage))
+                if (!formatChecker.CheckIfFormatIsOk(Path.GetExtension(fileName), ref formatCheckingMessage))
                 {
                     if (formatCheckingMessage != string.Empty)
                     {
@@ -502,7 +502,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
                 }
             }
             if(wasWrongFileExtensions)
-                showMessage.ShowError(resultComponent.PrepareAndGetFormatedErrorMessage(notMatchingFilesName));
+                showMessage.ShowError(formatChecker.PrepareAndGetFormatedErrorMessage(notMatchingFilesName));
 
             return ExecuteRead(operationArgs);
         }

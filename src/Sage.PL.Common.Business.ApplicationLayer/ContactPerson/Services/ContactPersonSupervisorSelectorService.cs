@@ -63,8 +63,8 @@ namespace Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services
             viewModel.SelectedRows.Value = selectedRows;
 
             PopupServiceArgs popupServiceArgs = CreatePopupServiceArgs(viewModel);
-            PopupServicePresentationArgs popupPreservation = CreatePopupPresentationArgs();
-            return (_popupUIService.Show(popupServiceArgs, popupPreservation));
+            PopupServicePresentationArgs popupPresentationArgs = CreatePopupPresentationArgs();
+            return (_popupUIService.Show(popupServiceArgs, popupPresentationArgs));
         }
 
 

@@ -131,12 +131,12 @@ namespace Sage.PL.Common.Business.ApplicationLayer.HtmlPreview.Services
             {
                 if (string.IsNullOrEmpty(item.Condition) || htmlPreviewODataExecutor.Evaluate(item.Condition, def, null, data))
                 {
-                    foreach (var item2 in item.Actions)
+                    foreach (var action in item.Actions)
                     {
-                        result.Html = result.Html.Replace(item2.OldValue, item2.NewValue);
+                        result.Html = result.Html.Replace(action.OldValue, action.NewValue);
                         for (int i = 0; i < result.RelatedFiles.Count; i++)
                         {
-                            result.RelatedFiles[i] = result.RelatedFiles[i].Replace(item2.OldValue, item2.NewValue);
+                            result.RelatedFiles[i] = result.RelatedFiles[i].Replace(action.OldValue, action.NewValue);
                         }
                     }
                 }

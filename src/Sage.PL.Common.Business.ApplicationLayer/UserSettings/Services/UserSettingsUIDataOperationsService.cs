@@ -289,10 +289,10 @@ namespace Sage.PL.Common.Business.ApplicationLayer.UserSettings.Services
 
         private bool AppendParameterXmlData(UserGridSettingsElement userGridSettingsElement, ref XDocument xData)
         {
-            XDocument xData2 = userGridSettingsElement.GetCustomParameters();
-            if (xData2 != null)
+            XDocument xCustomParameters = userGridSettingsElement.GetCustomParameters();
+            if (xCustomParameters != null)
             {
-                xData.Root.Add(xData2.Root.Elements());
+                xData.Root.Add(xCustomParameters.Root.Elements());
                 return true;
             }
             return false;
