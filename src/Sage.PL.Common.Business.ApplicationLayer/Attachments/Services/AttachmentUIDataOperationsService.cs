@@ -175,7 +175,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
             var attachmentNode = xdoc?.Root.Element("Attachments");
             if (attachmentNode != null)
             {
-                var checkAttachmentCount = attachmentNode.Elements("Attachment")?.Count() == 1 ? true : false;
+                var checkAttachmentCount = attachmentNode.Elements("Attachment")?.Count() == 1;
                 if (!string.IsNullOrWhiteSpace(elementPath) && checkAttachmentCount)
                     elementPath = elementPath.Substring(0, elementPath.LastIndexOf("[1]"));
 
@@ -240,9 +240,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
                     if (!url.StartsWith(Http) && !url.StartsWith(Https) && !url.StartsWith("ftp://") && !url.StartsWith(@"\\"))
                         url = Http + url;
 
-                    var resultUrl = url ?? "";
-
-                    processWrapper.Start(resultUrl);
+                    processWrapper.Start(url);
                 }
 
             }
@@ -470,15 +468,15 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
 
                 var fileInfo = new FileInfo(fileName);
 
-                if (fileInfo.Length > MaxAttachmentSizeInMb * 1024 * 1024)
+                if (fileInfo.Length > MaxAttachmentSizeInMb * BytesInMegabyte)
                 {
-                    showMessage.ShowError($"Plik: \"{Path.GetFileName(fileName)}\" jest za duży i nie zostanie zapisany. Maksymalny rozmiar pliku to {MaxAttachmentSizeInMb}MB.");
+                    showMessage.ShowError(string.Format(FileTooBigError, Path.GetFileName(fileName), MaxAttachmentSizeInMb));
                     continue;
                 }
 
-                if (fileInfo.Length > WarningAttachmentSizeInMb * 1024 * 1024)
+                if (fileInfo.Length > WarningAttachmentSizeInMb * BytesInMegabyte)
                 {
-                    showMessage.ShowWarning(string.Format(BigFileWarning, Path.GetFileName(fileName), 5));
+                    showMessage.ShowWarning(string.Format(BigFileWarning, Path.GetFileName(fileName), WarningAttachmentSizeInMb));
                 }                
 
                 using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read))

@@ -213,7 +213,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.ContactPerson.Services
 
                         switch (eventParams.NewValue)
                         {
-                            case int type when type != 3:
+                            case int type when type != (int)Interfaces.Metadata.DTO.ContactDetail.CMType.Email:
                                 contactDetail.DocumentTypes.Value = string.Empty;
                                 break;
                         }
