@@ -115,8 +115,8 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Attachments.Services
 			{
 				return new[]
 				       {
-					       XPathExtensions.JoinWithRoot(new object[] { "/AddAttachmentLink" }),
-					       XPathExtensions.JoinWithRoot(new object[] { "/AddAttachmentLink/UrlLink" })
+					       XPathExtensions.JoinWithRoot("/AddAttachmentLink"),
+					       XPathExtensions.JoinWithRoot("/AddAttachmentLink/UrlLink")
 				       };
 			}
 		}

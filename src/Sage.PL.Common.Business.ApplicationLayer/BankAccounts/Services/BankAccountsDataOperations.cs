@@ -135,7 +135,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.BankAccounts.Services
 		{
 			return new[]
 			{
-				XPathExtensions.JoinWithRoot(new object[] { dataXPath, "BankAccounts" }),
+				XPathExtensions.JoinWithRoot(dataXPath, "BankAccounts"),
 			};
 		}
 

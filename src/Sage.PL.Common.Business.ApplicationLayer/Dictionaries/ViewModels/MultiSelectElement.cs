@@ -113,8 +113,8 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Dictionaries.ViewModels
 				{
 					DictionaryElements = GetDictionaryElements(dictGrupyUprawnienKh);
 					IEnumerable<MultiSelectElement> userGroup = GetUserGroups(userId);
-					DictionaryElements = DictionaryElements.Join(userGroup, (MultiSelectElement e1) => e1.Id, (MultiSelectElement e2) => e2.Id, (MultiSelectElement e1, MultiSelectElement e2) => e1);
-					Title = ((result != null) ? result.ToString() : null);
+					DictionaryElements = DictionaryElements.Join(userGroup, e1 => e1.Id, e2 => e2.Id, (e1, e2) => e1);
+					Title = result.ToString();
 					Description = "Nazwa grupy";
 				}
 				break;
@@ -195,7 +195,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.Dictionaries.ViewModels
 			ObservableCollection<MultiSelectElement> observableCollection = new ObservableCollection<MultiSelectElement>();
 			using (TradeDbContext tradeDbContext = new TradeDbContext())
 			{
-				observableCollection = Extensions.ToObservableCollection(tradeDbContext.Database.SqlQuery<MultiSelectElement>("SELECT  mag.id as Id, kod as Shortcut, nazwa as Description\r\n                        FROM hm.KH mag\r\n                        INNER JOIN HM.ZZ ON ZZ.id1 = mag.id AND ZZ.id2 = @userId\r\n                        WHERE mag.typ = 105 AND mag.flag & 0x80 = 0x80", new SqlParameter("@userId", userId)));
+				observableCollection = tradeDbContext.Database.SqlQuery<MultiSelectElement>("SELECT  mag.id as Id, kod as Shortcut, nazwa as Description\r\n                        FROM hm.KH mag\r\n                        INNER JOIN HM.ZZ ON ZZ.id1 = mag.id AND ZZ.id2 = @userId\r\n                        WHERE mag.typ = 105 AND mag.flag & 0x80 = 0x80", new SqlParameter("@userId", userId)).ToObservableCollection();
 			}
 			foreach (MultiSelectElement item in observableCollection)
 			{

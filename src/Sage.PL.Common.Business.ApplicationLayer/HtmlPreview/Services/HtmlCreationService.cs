@@ -69,8 +69,7 @@ namespace Sage.PL.Common.Business.ApplicationLayer.HtmlPreview.Services
         }
         string GetImageValue (string type, byte[] content)
         {
-            var c = Convert.ToBase64String(content);
-            return GetImageValue(type, c);
+            return GetImageValue(type, Convert.ToBase64String(content));
         }
         string GetImageValue(string fileName)
         {

@@ -74,16 +74,16 @@ namespace Sage.PL.Common.Business.ApplicationLayer.UserSettings.Services
                 SettingName = COLUMNS_SETTINGS,
                 Value = searchOptions.ToXml()
             };
-            this.commonLayoutSettingsRepository.SaveLayoutSetting((int?)userId, commonUserSetting);
+            this.commonLayoutSettingsRepository.SaveLayoutSetting(userId, commonUserSetting);
         }
 
         private SearchOptionsUserSettings LoadColumnUserSettings(string cardIndexName)
         {
             int userId = this.loginService.CurrentUser.Id;
             string settingKey = SearchConfiguration + " " + cardIndexName;
-            CommonUserSetting commonUserSetting = this.commonLayoutSettingsRepository.ReadLayoutSettings((int?)userId, this.applicationInfo.ModuleCode, settingKey).FirstOrDefault();
+            CommonUserSetting commonUserSetting = this.commonLayoutSettingsRepository.ReadLayoutSettings(userId, this.applicationInfo.ModuleCode, settingKey).FirstOrDefault();
 
-            if (commonUserSetting != null && commonUserSetting is CommonUserSetting)
+            if (commonUserSetting != null)
             {
                 try
                 {
